@@ -82,7 +82,7 @@ class Program
         DateTime selectedDate = selectedDateOption.Item2;
 
         // Define the base URL and x-fsign value
-        string baseUrl = "https://global.flashscore.ninja/2/x/feed/f_1_{0}_2_en_1";
+        string baseUrl = Environment.GetEnvironmentVariable("FEED_BASE_URL") ?? "https://global.flashscore.ninja/2/x/feed/f_1_{0}_2_en_1";
 
         string xFSign = "YOUR_X_FSIGN";
 
