@@ -124,9 +124,10 @@ class Program
                     allMatches.AddRange(matches);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Failed requests are skipped silently
+                // A failed request is skipped, and the user is told which day is missing
+                Console.WriteLine($"Could not fetch the feed for day offset {dayParam}: {ex.Message}");
             }
         }
 
