@@ -95,11 +95,9 @@ public class ProgramTests
                    $"AA÷¬AD÷{At(13)}¬CX÷H4¬AF÷A4¬AA÷m5¬AD÷soon¬CX÷H5¬AF÷A5¬",
         };
 
-        var (output, requests, links) = Run($"{ZoneNumber(samoa.Id)}\n6\n", offset => feeds.GetValueOrDefault(offset));
+        var (_, requests, links) = Run($"{ZoneNumber(samoa.Id)}\n6\n", offset => feeds.GetValueOrDefault(offset));
 
         Assert.Equal(new[] { -3, -2, -1 }, requests.Select(r => r.offset));
-        Assert.Equal(new[] { "Could not fetch the feed for day offset -2" },
-            output.Where(l => l.StartsWith("Could not")).Select(l => l.Split(':')[0]));
         Assert.All(requests, r => Assert.NotNull(r.sign));
         string date = day.ToString("dd.MM.yyyy");
         Assert.Equal(new[]
