@@ -40,8 +40,8 @@ class Program
         // Calculate options for number of days
         DateTime today = TimeZoneInfo.ConvertTime(DateTime.UtcNow, selectedTimeZone).Date;
         // The range gives 15 choices, from -7 to +7, including today.
-        const int minDayOffset = -7*1;
-        const int maxDayOffset = 7*1;
+        const int minDayOffset = -7;
+        const int maxDayOffset = 7;
 
         // Generate date options
         List<Tuple<int, DateTime>> dateOptions = new List<Tuple<int, DateTime>>();
