@@ -182,8 +182,8 @@ class Program
                         string[] parts = value.Split(new char[] { ':' });
                         // A header with no ':' becomes the country in full, and the league name is
                         // set to "N/A".
-                        currentLeagueCountry = (parts.Length >= 2 ? parts[0].Trim() : parts[0].Trim());
-                        currentLeagueName = (parts.Length >= 2 ? parts[1].Trim() : "N/A");
+                        currentLeagueCountry = parts[0].Trim();
+                        currentLeagueName = parts.Length >= 2 ? parts[1].Trim() : "N/A";
                     }
                 }
             }
