@@ -156,7 +156,7 @@ class Program
         string currentLeagueName = "N/A";
 
         // Regex to parse key/value fields ("ZA÷Country: League¬...")
-        Regex leagueRegex = new Regex(@"(?<key>[A-Z]{2})÷(?<value>[^¬]+)¬?");
+        Regex fieldRegex = new Regex(@"(?<key>[A-Z]{2})÷(?<value>[^¬]+)¬?");
         // Compute the start and end of the selected date as DateTime objects
         DateTime selectedStart = selectedDate.Date;
         // This is the last tick of the selected day, which makes the inclusive comparison below
@@ -171,7 +171,7 @@ class Program
             // Process league header
             if (section.StartsWith("ZA÷"))
             {
-                MatchCollection leagueMatches = leagueRegex.Matches(section);
+                MatchCollection leagueMatches = fieldRegex.Matches(section);
                 foreach (Match m in leagueMatches)
                 {
                     string key = m.Groups["key"].Value;
@@ -190,7 +190,7 @@ class Program
             // Process match details
             else if (section.StartsWith("AA÷"))
             {
-                MatchCollection matchData = leagueRegex.Matches(section);
+                MatchCollection matchData = fieldRegex.Matches(section);
                 Dictionary<string, string> fields = new Dictionary<string, string>();
                 foreach (Match m in matchData)
                 {
